@@ -1,11 +1,8 @@
 using System.Runtime.InteropServices;
 
 using VVVV.PluginInterfaces.V1;
-using VVVV.PluginInterfaces.V2;
 
 using LibUsbDotNet;
-using LibUsbDotNet.Info;
-using LibUsbDotNet.LibUsb;
 using LibUsbDotNet.Main;
 
 namespace VVVV.Nodes {
