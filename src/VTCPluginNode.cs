@@ -93,7 +93,7 @@ namespace VVVV.Nodes
         /// <summary>
         /// Static and shared by every instance, like MyUsbDevice.
         /// </summary>
-        public static LibUsbDotNet.Main.UsbDeviceFinder MyUsbFinder = new LibUsbDotNet.Main.UsbDeviceFinder(0xA9B, 0xD000); 
+        public static LibUsbDotNet.Main.UsbDeviceFinder MyUsbFinder = new LibUsbDotNet.Main.UsbDeviceFinder(0xA7B, 0xD000); 
         public static UsbDevice MyUsbDevice;
         public UsbEndpointReader reader;
         public UsbEndpointWriter writer;
