@@ -120,8 +120,8 @@ namespace VVVV.Nodes
         }
 
         /// <summary>
-        /// Only logs and marks the node disposed. The USB device is released only when Enable turns
-        /// off.
+        /// Logs and marks the node disposed. A node deleted while Enable is 1 releases and closes the
+        /// USB device, as Enable turning off does.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -130,6 +130,21 @@ namespace VVVV.Nodes
             if (!this.FDisposed && this.FHost != null)
             {
                 this.FHost.Log(TLogType.Debug, "PluginTemplateNode is being deleted");
+            }
+            double enable = 0;
+            if (disposing && !this.FDisposed && this.FEnable != null)
+            {
+                this.FEnable.GetValue(0, out enable);
+            }
+            if (enable == 1 && MyUsbDevice != null && MyUsbDevice.IsOpen)
+            {
+                IUsbDevice wholeUsbDevice = MyUsbDevice as IUsbDevice;
+                if (!ReferenceEquals(wholeUsbDevice, null))
+                {
+                    wholeUsbDevice.ReleaseInterface(0);
+                }
+                MyUsbDevice.Close();
+                MyUsbDevice = null;
             }
             this.FDisposed = true;
         }
@@ -385,9 +400,9 @@ namespace VVVV.Nodes
                 if (enable == 1)
                 {
                    
-                    // MyUsbDevice is static, so every instance of this node shares one handle.
-                    // Disabling any instance closes it for all of them.
-                    MyUsbDevice = UsbDevice.OpenUsbDevice(MyUsbFinder);
+                    // MyUsbDevice is static, so every instance of this node shares one handle, and
+                    // an open one is reused. Disabling any instance closes it for all of them.
+                    MyUsbDevice = MyUsbDevice ?? UsbDevice.OpenUsbDevice(MyUsbFinder);
                     if (MyUsbDevice == null)
                     {
                         
@@ -443,8 +458,9 @@ namespace VVVV.Nodes
                 }
             }
 
-            // Enable is read every frame, so polling continues for as long as it stays at 1.
-            if (enable == 1)
+            // Enable is read every frame, so polling continues for as long as it stays at 1 and the
+            // device is open.
+            if (enable == 1 && MyUsbDevice != null)
             {
                 double lightVal = 0;
                 double lightVal2 = 0;
@@ -517,9 +533,12 @@ namespace VVVV.Nodes
                 // The write goes out before the read each frame. Each call may block for up to 100
                 // ms, which stalls the frame.
                 writer.Write(writeData, 100, out toWrite);
-                // readData is new and zeroed every frame, so any bytes a short or failed read
-                // leaves unfilled decode as zero.
+                // A short or failed read decodes nothing, so the pins keep their last values.
                 reader.Read(readData, 100, out readByte);
+                if (readByte < readData.Length)
+                {
+                    return;
+                }
                 // The buffer must be at least as large as vtcInDataRaw for PtrToStructure to stay
                 // inside it.
                 outData = (vtcInDataRaw)RawDataToObject(ref readData, typeof(vtcInDataRaw));
@@ -639,8 +658,8 @@ namespace VVVV.Nodes
                             break;
                     }
                 }
-                // These are written every enabled frame, so each report lasts exactly one frame
-                // before falling back to 0.
+                // These are written every enabled frame that reads a full report, so each report
+                // lasts exactly one such frame before falling back to 0.
                 FTunerDialOutputInc.SetValue(0, dialIncReport);
                 FTunerDialOutputDec.SetValue(0, dialDecReport);
                 tunerDialLastFrameValue = dialData;

@@ -22,6 +22,7 @@ public class JobTests : IDisposable
 
     public void Dispose()
     {
+        this.FNode.Dispose();
         this.FController.Unplug();
     }
 
@@ -63,6 +64,7 @@ public class JobTests : IDisposable
         Exception e = Assert.Throws<Exception>(() => this.Frame());
         Assert.Equal("Device Not Found.", e.Message);
         Assert.Equal("0", this.Output("Device Connected"));
+        this.Frame();
 
         this.FController.Plug();
         this.FHost.Inputs["Enable"].SetSlices(1);
@@ -137,10 +139,14 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void DisposeLogsOnce()
+    public void DisposeLogsOnceAndClosesTheDevice()
     {
+        this.FController.Plug();
+        this.Frame();
         this.FNode.Dispose();
         this.FNode.Dispose();
         Assert.Equal("Debug: PluginTemplateNode is being deleted" + Environment.NewLine, this.FLog.ToString());
+        Assert.False(this.FController.InterfaceClaimed);
+        Assert.False(this.FController.IsOpen);
     }
 }
