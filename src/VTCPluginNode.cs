@@ -23,8 +23,8 @@ namespace VVVV.Nodes
             GCHandle pinMemoryHandle = GCHandle.Alloc(rawData, GCHandleType.Pinned);
             try
             {
-                IntPtr pinObjcetAddr = pinMemoryHandle.AddrOfPinnedObject();
-                outObject = Marshal.PtrToStructure(pinObjcetAddr, overlayType);
+                IntPtr pinnedObjectAddress = pinMemoryHandle.AddrOfPinnedObject();
+                outObject = Marshal.PtrToStructure(pinnedObjectAddress, overlayType);
             }
             finally
             {
@@ -376,8 +376,8 @@ namespace VVVV.Nodes
             // Only indices 2 to 21 are filled below, so bytes 0 and 1 are always sent as zero.
             byte[] writeData = new byte[22];
             byte[] readData = new byte[26];
-            int toWrite;
-            int readByte;
+            int bytesWritten;
+            int bytesRead;
             
             double enable = 0;
             
@@ -532,10 +532,10 @@ namespace VVVV.Nodes
                 #endregion USB Writer
                 // The write goes out before the read each frame. Each call may block for up to 100
                 // ms, which stalls the frame.
-                writer.Write(writeData, 100, out toWrite);
+                writer.Write(writeData, 100, out bytesWritten);
                 // A short or failed read decodes nothing, so the pins keep their last values.
-                reader.Read(readData, 100, out readByte);
-                if (readByte < readData.Length)
+                reader.Read(readData, 100, out bytesRead);
+                if (bytesRead < readData.Length)
                 {
                     return;
                 }
