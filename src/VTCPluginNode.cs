@@ -38,8 +38,7 @@ namespace VVVV.Nodes
         {
             // Convert.ToByte rounds halves to even, so 0.5 gives 8 (from 7.5) while 0.3 gives 4
             // (from 4.5). Inputs above about 1.03 give 16 and no longer fit a nibble.
-            byte b = Convert.ToByte(d * 15);
-            return b;
+            return Convert.ToByte(d * 15);
         }
 
         public byte vtcLightNibbleToByte(Double d1, Double d2)// for a full byte
@@ -49,8 +48,7 @@ namespace VVVV.Nodes
             // to 16, the shifted value becomes 256 and the outer ToByte throws OverflowException.
             // If d1 rounds to 16, it sets a bit of the high nibble. A negative input below -0.5/15
             // also throws.
-            byte b = Convert.ToByte(Convert.ToByte(d2 * 15) << 4 | Convert.ToByte(d1 * 15));
-            return b;
+            return Convert.ToByte(Convert.ToByte(d2 * 15) << 4 | Convert.ToByte(d1 * 15));
         }
 
         /// <summary>
@@ -470,12 +468,12 @@ namespace VVVV.Nodes
                 // sent as 0.
                 writeData[17] = vtcLightNibbleToByte(0.0, lightVal);
                 // Slices 1+2, 3+4, 5+6 and 7+8 fill bytes 18 to 21, with the odd slice in the low
-                // nibble. Here i / 2 is already integer division.
+                // nibble.
                 for (int i = 1; i < 8; i += 2)
                 {
                     FGearLightInput.GetValue(i + 0, out lightVal);
                     FGearLightInput.GetValue(i + 1, out lightVal2);
-                    writeData[Convert.ToInt32(i / 2) + 18] = vtcLightNibbleToByte(lightVal, lightVal2);
+                    writeData[i / 2 + 18] = vtcLightNibbleToByte(lightVal, lightVal2);
                 }
                 FWeaponLightInput.GetValue(5, out lightVal);
                 FCommunicationLightInput.GetValue(0, out lightVal2);
@@ -487,14 +485,14 @@ namespace VVVV.Nodes
                 {
                     FCommunicationLightInput.GetValue(i + 0, out lightVal);
                     FCommunicationLightInput.GetValue(i + 1, out lightVal2);
-                    writeData[Convert.ToInt32(i / 2) + 15] = vtcLightNibbleToByte(lightVal, lightVal2);
+                    writeData[i / 2 + 15] = vtcLightNibbleToByte(lightVal, lightVal2);
                 }
                 // Main light slices 0+1 go to byte 2 and 2+3 to byte 3.
                 for (int i = 0; i < 4; i += 2)
                 {
                     FMainLightInput.GetValue(i + 0, out lightVal);
                     FMainLightInput.GetValue(i + 1, out lightVal2);
-                    writeData[Convert.ToInt32(i / 2) + 2] = vtcLightNibbleToByte(lightVal, lightVal2);
+                    writeData[i / 2 + 2] = vtcLightNibbleToByte(lightVal, lightVal2);
                 }
                 FFunctionLightInput.GetValue(2, out lightVal);
                 FFunctionLightInput.GetValue(5, out lightVal2);
@@ -600,7 +598,7 @@ namespace VVVV.Nodes
                 {
                     // Raw values 0 to 5 become gears 1 to 6. For example, 254 gives 0 in the other
                     // branch.
-                    FGearOutput.SetValue(0, Convert.ToUInt16(outData.gear_shift + 1));
+                    FGearOutput.SetValue(0, outData.gear_shift + 1);
                 }
                 else
                 {
@@ -616,7 +614,7 @@ namespace VVVV.Nodes
                 FAimingLeverOutputX.SetValue(0, (Convert.ToDouble(outData.aiming_lever_x) / 127) - 1);
                 FAimingLeverOutputY.SetValue(0, ((Convert.ToDouble(outData.aiming_lever_y) / 127) - 1) * -1);
                 //tuner dial
-                ushort dialData = Convert.ToUInt16(outData.tuner_dial);
+                ushort dialData = outData.tuner_dial;
                 ushort dialIncReport = 0;
                 ushort dialDecReport = 0;
                 // Inc and Dec fire only on a frame where the raw dial value differs from the
