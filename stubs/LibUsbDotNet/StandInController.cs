@@ -2,6 +2,7 @@
 // replacement's bus under a vendor and product id; whoever plays its user gives it the report
 // that a read on endpoint 0x82 returns, and it keeps the bytes last written to endpoint 0x01.
 using System;
+using LibUsbDotNet.Main;
 
 namespace LibUsbDotNet
 {
@@ -42,7 +43,7 @@ namespace LibUsbDotNet
 
         protected internal override int TransferIn(byte endpoint, byte[] buffer)
         {
-            if (endpoint != 0x82)
+            if (endpoint != (byte)ReadEndpointID.Ep02)
             {
                 return 0;
             }
@@ -53,7 +54,7 @@ namespace LibUsbDotNet
 
         protected internal override int TransferOut(byte endpoint, byte[] buffer)
         {
-            if (endpoint != 0x01)
+            if (endpoint != (byte)WriteEndpointID.Ep01)
             {
                 return 0;
             }
