@@ -1,4 +1,4 @@
-// The start: lists and creates VTC (Devices) as vvvv does, then takes its arguments in order:
+// The example: lists and creates VTC (Devices) as vvvv does, then takes its arguments in order:
 // "Pin Name=v1,v2,..." sets an input pin's slices, and 52 hex digits give the stand-in
 // controller its 26-byte report and evaluate one frame. See README.md.
 using System;

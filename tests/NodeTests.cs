@@ -7,14 +7,14 @@ using VVVV.PluginInterfaces.V1;
 using Xunit;
 
 // One class, so one collection: the node's USB device and the stand-in's bus are static.
-public class JobTests : IDisposable
+public class NodeTests : IDisposable
 {
     private readonly StringWriter FLog = new StringWriter();
     private readonly Host FHost;
     private readonly VTCPluginNode FNode = new VTCPluginNode();
     private readonly StandInController FController = new StandInController(0x0A7B, 0xD000);
 
-    public JobTests()
+    public NodeTests()
     {
         this.FHost = new Host(this.FLog);
         this.FNode.SetPluginHost(this.FHost);
